@@ -112,7 +112,7 @@ public class UIGalleryView : UISceneView
 			}
 			else
 			{
-				if (PhotoCollection.Count == 1)
+				if (CurrentPhoto == PhotoCollection.Count - 1)
 				{
 					NextButton.interactable = false;
 				}

@@ -51,9 +51,8 @@ public class UISettingsView : UIView
 		// https://developers.facebook.com/docs/unity/reference/current/FB.FB.IsLoggedIn
 		if (FB.IsLoggedIn)
 		{
-			// Only Initialize and OnFbLogin set the button text. After logout the label updates
-			// when the view is next opened.
 			FB.LogOut();
+			FbButtonText.text = (FB.IsLoggedIn)? "DESCONECTAR FACEBOOK" : "CONECTAR CON FACEBOOK";
 		}
 		else
 		{

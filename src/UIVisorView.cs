@@ -18,7 +18,7 @@ public class UIVisorView : UISceneView
 	/// Set only after a successful load, so a failed load is tried again the next time the view
 	/// opens.
 	/// </summary>
-	protected bool VuforiaLoaded;
+	protected static bool VuforiaLoaded;
 
 	// Update is called once per frame
 	void Update ()
@@ -62,7 +62,7 @@ public class UIVisorView : UISceneView
 
 			Vuforia.ObjectTracker tracker = Vuforia.TrackerManager.Instance.GetTracker<Vuforia.ObjectTracker>();
 			Vuforia.DataSet dataSet = tracker.CreateDataSet();
-			if(dataSet.Load(Application.persistentDataPath + "QCAR/GhostBusters.xml", Vuforia.VuforiaUnity.StorageType.STORAGE_ABSOLUTE))
+			if(dataSet.Load(Application.persistentDataPath + "/QCAR/GhostBusters.xml", Vuforia.VuforiaUnity.StorageType.STORAGE_ABSOLUTE))
 			{
 				VuforiaLoaded = true;
 			}

@@ -1,0 +1,8 @@
+public enum ViewState
+{
+	Hidden,
+	Showing,
+	Idle,
+	Closing,
+	Closed
+}

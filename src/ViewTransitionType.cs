@@ -1,0 +1,6 @@
+public enum ViewTransitionType
+{
+	Root,
+	Modal,
+	Push
+}
