@@ -51,7 +51,7 @@ public static class Program
                     GameObject target = Find(argument);
                     if (target == null || !Engine.Tap(target))
                     {
-                        Console.WriteLine("(the tap reaches nothing named " + argument + ")");
+                        Console.WriteLine("(the tap on " + argument + " reaches nothing)");
                     }
                     break;
                 case "back":
@@ -97,6 +97,11 @@ public static class Program
         return Object.FindObjectsOfType(typeof(Transform)).Select(t => ((Transform)t).gameObject).FirstOrDefault(go => go.name == name);
     }
 
+    private static string Format(float value)
+    {
+        return value.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
+    }
+
     private static void PrintScreen()
     {
         Console.WriteLine("[screen] " + SceneManager.GetActiveScene().name);
@@ -107,6 +112,7 @@ public static class Program
             Text text = go.GetComponent<Text>();
             Toggle toggle = go.GetComponent<Toggle>();
             Button button = go.GetComponent<Button>();
+            Image image = go.GetComponent<Image>();
             RawImage raw = go.GetComponent<RawImage>();
             Renderer renderer = go.GetComponent<Renderer>();
             CanvasGroup group = go.GetComponent<CanvasGroup>();
@@ -122,9 +128,9 @@ public static class Program
             {
                 shown.Add("button" + (button.interactable ? "" : ", not interactable"));
             }
-            if (go.GetComponent<Image>() != null)
+            if (image != null)
             {
-                shown.Add("image");
+                shown.Add("image" + (image.color.a < 1f ? " alpha " + Format(image.color.a) : ""));
             }
             if (raw != null && raw.texture != null)
             {
@@ -136,7 +142,7 @@ public static class Program
             }
             if (group != null && group.alpha < 1f)
             {
-                shown.Add("alpha " + group.alpha.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture));
+                shown.Add("alpha " + Format(group.alpha));
             }
             if (shown.Count > 0)
             {
