@@ -83,7 +83,7 @@ public class HostJobTests
     [Fact]
     public void GalleryStepsThroughPhotosOpensDeletesSharesAndGoesBack()
     {
-        SavePhotos(3);
+        SavePhotos(m_Data, 3);
         string output = Run(m_Data, ToGallery, new[] { "screen", "tap Next", "tap Next", "screen", "tap Prev", "screen", "tap Photo", "screen",
             "tap FullScreenClose", "tap Delete", "tap Yes", "wait 0.3", "screen", "tap Share", "wait 0.6", "screen", "back", "wait 1", "screen" });
         string[] screens = Screens(output);
@@ -179,15 +179,5 @@ public class HostJobTests
         Assert.Contains("VortexGhost2: model shown", screens[2]);
         Assert.DoesNotContain("VortexGhost1", screens[2]);
         Assert.DoesNotContain("Vortex", screens[3]);
-    }
-
-    private void SavePhotos(int count)
-    {
-        Directory.CreateDirectory(Path.Combine(m_Data, "Photos"));
-        for (int i = 0; i < count; i++)
-        {
-            Texture2D photo = new Texture2D(80, 40, TextureFormat.ARGB32, false);
-            File.WriteAllBytes(Path.Combine(m_Data, "Photos", i + ".png"), photo.EncodeToPNG());
-        }
     }
 }

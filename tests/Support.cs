@@ -47,6 +47,16 @@ public static class HostRun
             .Select(s => string.Join("\n", s.Split('\n').TakeWhile(l => !l.StartsWith("> ")))).ToArray();
     }
 
+    public static void SavePhotos(string dataFolder, int count)
+    {
+        Directory.CreateDirectory(Path.Combine(dataFolder, "Photos"));
+        for (int i = 0; i < count; i++)
+        {
+            Texture2D photo = new Texture2D(80, 40, TextureFormat.ARGB32, false);
+            File.WriteAllBytes(Path.Combine(dataFolder, "Photos", i + ".png"), photo.EncodeToPNG());
+        }
+    }
+
     // The output printed after the given typed line.
     public static string After(string output, string line)
     {
