@@ -181,10 +181,11 @@ public class EngineJobTests : EngineTest
         return go.AddComponent<UIWindowView>();
     }
 
-    internal UIPlayVideo Video(string name, bool loop)
+    internal static UIPlayVideo Video(string name, bool loop)
     {
-        Directory.CreateDirectory(Path.Combine(DataFolder, "Videos"));
-        File.WriteAllBytes(Path.Combine(DataFolder, "Videos", name + ".mp4"), new byte[0]);
+        string folder = Path.Combine(Application.persistentDataPath, "Videos");
+        Directory.CreateDirectory(folder);
+        File.WriteAllBytes(Path.Combine(folder, name + ".mp4"), new byte[0]);
         GameObject go = new GameObject(name, typeof(RawImage));
         UIPlayVideo video = go.AddComponent<UIPlayVideo>();
         video.VideoPath = "Videos/" + name + ".mp4";

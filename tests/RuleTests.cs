@@ -242,6 +242,44 @@ public class RuleTests : EngineTest
     }
 
     [Fact]
+    public void LoopingVideoRestartsAndAMissingFileNeverPlays()
+    {
+        StartManagers();
+        UIPlayVideo loop = EngineJobTests.Video("Loop", true);
+        UIPlayVideo missing = EngineJobTests.Video("Missing", false);
+        File.Delete(Path.Combine(DataFolder, "Videos", "Missing.mp4"));
+        int ends = 0;
+        loop.VideoEnd.AddListener(() => ends++);
+
+        loop.ShowView();
+        missing.ShowView();
+        Wait(7f);
+
+        Assert.Equal(0, ends);
+        Assert.Equal(3, Output.ToString().Split("[video] Loop.mp4 plays").Length - 1);
+        Assert.Contains("Could not load video", Output.ToString());
+        Assert.DoesNotContain("Missing.mp4 plays", Output.ToString());
+    }
+
+    [Fact]
+    public void ButtonSoundPlaysItsOwnClipAndNothingWhenNotInteractable()
+    {
+        StartManagers();
+        new GameObject("EventSystem").AddComponent<EventSystem>();
+        GameObject off = new GameObject("Off", typeof(Button), typeof(UIButtonSound));
+        GameObject own = new GameObject("Own", typeof(Toggle), typeof(UIButtonSound));
+        off.GetComponent<Button>().interactable = false;
+        own.GetComponent<UIButtonSound>().Clip = Resources.Load<AudioClip>("Audio/SFX/Success");
+        Engine.Step();
+
+        Engine.Tap(off);
+        Engine.Tap(own);
+
+        Assert.DoesNotContain("UISound", Output.ToString());
+        Assert.Contains("Sounds plays Success", Output.ToString());
+    }
+
+    [Fact]
     public void GhostTargetSwitchesItsModelOnWhenFoundAndOffWhenLost()
     {
         StartManagers();
