@@ -136,7 +136,7 @@ namespace UnityEngine
             {
                 foreach (Component c in GetComponentsInChildren<Component>(true))
                 {
-                    Engine.s_Routines.ForEach(r => r.m_Done |= r.m_Owner == c);
+                    Engine.EndRoutines(c);
                 }
             }
             else if (!was && activeInHierarchy && Engine.s_Made == null)
