@@ -179,7 +179,7 @@ public class UIPlayVideo : UIView
                 VideoPlayer.SetVolume(GameManager.Audio.SoundVolume);
                 VideoPlayer.Play(false, 0.0f);
                 isPlaying = true;
-            } else if (state == VideoPlayerHelper.MediaState.NOT_READY)
+            } else if (state == VideoPlayerHelper.MediaState.NOT_READY || state == VideoPlayerHelper.MediaState.REACHED_END)
             {
                 Debug.Log("PlayVideo: " + VideoPath);
                 VideoPlayer.SetVolume(GameManager.Audio.SoundVolume);

@@ -79,7 +79,7 @@ public class UIView : MonoBehaviour
 		{
 			if (NavigationStack.Peek().gameObject.activeSelf)
 			{
-				NavigationStack.Pop().CloseView();
+				NavigationStack.Pop().Close();
 			}
 			else
 			{
@@ -98,7 +98,7 @@ public class UIView : MonoBehaviour
 		{
 			if (NavigationStack.Peek().gameObject.activeSelf)
 			{
-				NavigationStack.Pop().CloseView();
+				NavigationStack.Pop().Close();
 			}
 			else
 			{

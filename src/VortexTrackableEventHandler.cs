@@ -115,11 +115,12 @@ public class VortexTrackableEventHandler : MonoBehaviour,
                 VideoPlayerHelper.MediaState state = vpb.VideoPlayer.GetStatus();
                 Debug.Log(state);
                 // NOT_READY is accepted as well, so detection can start a video before it has
-                // reported ready.
+                // reported ready, and REACHED_END, so a clip that has ended starts again.
                 if (state == VideoPlayerHelper.MediaState.PAUSED ||
                     state == VideoPlayerHelper.MediaState.READY ||
                     state == VideoPlayerHelper.MediaState.STOPPED ||
-                    state == VideoPlayerHelper.MediaState.NOT_READY)
+                    state == VideoPlayerHelper.MediaState.NOT_READY ||
+                    state == VideoPlayerHelper.MediaState.REACHED_END)
                 {
                     // Other videos are paused before this one plays.
                     PauseOtherVideos(vpb);

@@ -140,6 +140,9 @@ public class EngineJobTests : EngineTest
         Assert.Equal(1, ends);
         Assert.Contains("[video] Clip.mp4 paused", Output.ToString());
         Assert.Equal(1f, video.Group.alpha);
+        video.ShowView();
+        Wait(3.5f);
+        Assert.Equal(2, ends);
     }
 
     [Fact]

@@ -84,6 +84,20 @@ public class RuleTests : EngineTest
     }
 
     [Fact]
+    public void RootOverAPushedViewClosesEveryStackedView()
+    {
+        UIWindowView first = EngineJobTests.Window("First"), pushed = EngineJobTests.Window("Pushed"), root = EngineJobTests.Window("Root");
+
+        first.ShowView(ViewTransitionType.Root);
+        pushed.ShowView(ViewTransitionType.Push);
+        root.ShowView(ViewTransitionType.Root);
+        Wait(0.2f);
+
+        Assert.Equal(new[] { ViewState.Closed, ViewState.Closed, ViewState.Idle }, new[] { first, pushed, root }.Select(v => v.State));
+        Assert.True(root.isTopView);
+    }
+
+    [Fact]
     public void NotificationsReportTheOptionClosingOnlyOnClick()
     {
         Sender sender = new GameObject("Sender").AddComponent<Sender>();
