@@ -250,7 +250,7 @@ public class UIView : MonoBehaviour
 				// Push closes the current top before stacking this view.
 				if (NavigationStack.Count > 0)
 				{
-					NavigationStack.Peek().CloseView();
+					NavigationStack.Peek().Close();
 				}
 				NavigationStack.Push(this);
 

@@ -86,14 +86,22 @@ public class RuleTests : EngineTest
     [Fact]
     public void RootOverAPushedViewClosesEveryStackedView()
     {
-        UIWindowView first = EngineJobTests.Window("First"), pushed = EngineJobTests.Window("Pushed"), root = EngineJobTests.Window("Root");
+        UIWindowView first = EngineJobTests.Window("First"), pushed = EngineJobTests.Window("Pushed"), over = EngineJobTests.Window("Over"), root = EngineJobTests.Window("Root");
 
         first.ShowView(ViewTransitionType.Root);
         pushed.ShowView(ViewTransitionType.Push);
+        over.ShowView(ViewTransitionType.Push);
+        Wait(0.2f);
+        Assert.Equal(new[] { ViewState.Closed, ViewState.Closed, ViewState.Idle }, new[] { first, pushed, over }.Select(v => v.State));
+
+        over.CloseView();
+        Wait(0.2f);
+        Assert.Equal(new[] { ViewState.Closed, ViewState.Idle, ViewState.Closed }, new[] { first, pushed, over }.Select(v => v.State));
+
         root.ShowView(ViewTransitionType.Root);
         Wait(0.2f);
 
-        Assert.Equal(new[] { ViewState.Closed, ViewState.Closed, ViewState.Idle }, new[] { first, pushed, root }.Select(v => v.State));
+        Assert.Equal(new[] { ViewState.Closed, ViewState.Closed, ViewState.Closed, ViewState.Idle }, new[] { first, pushed, over, root }.Select(v => v.State));
         Assert.True(root.isTopView);
     }
 
