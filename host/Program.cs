@@ -61,7 +61,7 @@ public static class Program
                 case "lost":
                     TrackableBehaviour trackable = Object.FindObjectsOfType(typeof(TrackableBehaviour)).Cast<TrackableBehaviour>()
                         .FirstOrDefault(t => t.TrackableName == argument);
-                    if (trackable == null)
+                    if (trackable == null || !ObjectTracker.ActiveTargets.Contains(argument))
                     {
                         Console.WriteLine("(the camera has no target named " + argument + ")");
                         break;

@@ -35,7 +35,13 @@ public class AnimationTrackeableEventHandler : MonoBehaviour, Vuforia.ITrackable
             newStatus == Vuforia.TrackableBehaviour.Status.TRACKED ||
             newStatus == Vuforia.TrackableBehaviour.Status.EXTENDED_TRACKED)
         {
-            OnTrackingFound();
+            // A switch between these statuses is no new find, so nothing starts again.
+            if (previousStatus != Vuforia.TrackableBehaviour.Status.DETECTED &&
+                previousStatus != Vuforia.TrackableBehaviour.Status.TRACKED &&
+                previousStatus != Vuforia.TrackableBehaviour.Status.EXTENDED_TRACKED)
+            {
+                OnTrackingFound();
+            }
         }
         else
         {

@@ -73,8 +73,8 @@ public class AudioManager : MonoBehaviour {
             PlayUISound(SoundsCache[audio] as AudioClip, volume);
         } else {
             // On a cache miss the clip loads asynchronously and plays a few frames later. Two
-            // calls for the same uncached name both start loads, and the second Hashtable.Add
-            // throws on the duplicate key.
+            // calls for the same uncached name both start loads, and the second replaces the
+            // first's cache entry.
             StartCoroutine(LoadSound(audio, delegate (AudioClip clip) {
                 PlayUISound(clip, volume);
             }));
@@ -177,7 +177,7 @@ public class AudioManager : MonoBehaviour {
     {
         // UnloadAsset runs one entry per frame. The cache is replaced only at the end, so sounds
         // requested meanwhile still see the old entries.
-        foreach (DictionaryEntry pair in SoundsCache)
+        foreach (DictionaryEntry pair in new Hashtable(SoundsCache))
         {
             Resources.UnloadAsset(pair.Value as UnityEngine.Object);
             yield return 0;
@@ -199,7 +199,7 @@ public class AudioManager : MonoBehaviour {
         // as a warning.
         if (request.asset != null)
         {
-            MusicCache.Add(audio, request.asset as AudioClip);
+            MusicCache[audio] = request.asset as AudioClip;
         }
 
         if (result != null)
@@ -219,7 +219,7 @@ public class AudioManager : MonoBehaviour {
 
         if (request.asset != null)
         {
-            SoundsCache.Add(audio, request.asset as AudioClip);
+            SoundsCache[audio] = request.asset as AudioClip;
         }
 
         if (result != null)

@@ -141,7 +141,7 @@ public class StatesManager : MonoBehaviour {
 
     private IEnumerator ExecuteStates() {
 
-        while (true) {
+        while (CurrentState != null) {
             
             while (CurrentState == null) {
                 yield return 0;
@@ -164,8 +164,8 @@ public class StatesManager : MonoBehaviour {
             yield return StartCoroutine(CurrentState.OnStateEnd());
             
             OldState = CurrentState;
-            // After ExitState with nothing queued, CurrentState becomes null and the loop idles
-            // until a state is set.
+            // After ExitState with nothing queued, CurrentState becomes null and the loop ends; the
+            // next state set starts a new one.
             CurrentState = NextState;
             NextState = null;
             Terminate = false;

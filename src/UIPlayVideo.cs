@@ -63,9 +63,9 @@ public class UIPlayVideo : UIView
             }
             else
             {
-                // Paused is set only by the pause branch above. A video paused by DeInitialize
-                // resumes here only when Loop is set.
-                if (Loop || Paused)
+                // Paused is set only by the pause branch above. A looping video resumes here only
+                // while isPlaying, which DeInitialize clears when its view closes.
+                if ((Loop && isPlaying) || Paused)
                 {
                     // Only resume if the video was playing before the pause
                     if (state == VideoPlayerHelper.MediaState.PAUSED ||
@@ -130,7 +130,7 @@ public class UIPlayVideo : UIView
     }
 
     /// <summary>
-    /// Paused stays false here, so resuming the app does not restart this video unless Loop is set.
+    /// Paused stays false and isPlaying is cleared here, so resuming the app does not restart this video.
     /// </summary>
     protected override void DeInitialize()
     {
@@ -200,10 +200,13 @@ public class UIPlayVideo : UIView
     {
         if (!initialized)
         {
-            VideoPlayer = new VideoPlayerHelper();
-			// VideoPath is relative to Application.persistentDataPath, and the field is
-			// overwritten with the full path.
-			VideoPath = Application.persistentDataPath + "/" + VideoPath;
+            if (VideoPlayer == null)
+            {
+                VideoPlayer = new VideoPlayerHelper();
+                // VideoPath is relative to Application.persistentDataPath, and the field is
+                // overwritten with the full path.
+                VideoPath = Application.persistentDataPath + "/" + VideoPath;
+            }
 			VideoPlayer.SetFilename (VideoPath);
             Debug.Log("Start video: " + VideoPath);
 
@@ -255,6 +258,11 @@ public class UIPlayVideo : UIView
     {
         var width = VideoPlayer.GetVideoWidth();
         var height = VideoPlayer.GetVideoHeight();
+
+        if (VideoTexture != null)
+        {
+            Destroy(VideoTexture);
+        }
 
         // Only Metal allocates the texture at video size. Other renderers get a 0x0 RGB565 texture
         // whose native pointer is passed to the player.

@@ -125,8 +125,8 @@ public class UIView : MonoBehaviour
 	protected void PushView(UIView view, AnimationCoroutine anim = null)
 	{
 		NavigationStack.Push(view);
-		// CloseView runs on the calling view, before the pushed view shows.
-		CloseView();
+		// Close runs on the calling view, before the pushed view shows; it stays on the stack.
+		Close();
 		view.ShowView(anim);
 	}
 
@@ -134,7 +134,10 @@ public class UIView : MonoBehaviour
 	{
 		NavigationStack.Pop();
 		Close(anim);
-		NavigationStack.Peek().ShowView();
+		if (NavigationStack.Count > 0)
+		{
+			NavigationStack.Peek().ShowView();
+		}
 	}
 
 	// ------------------------------------
@@ -258,7 +261,7 @@ public class UIView : MonoBehaviour
 				break;
 
 			case ViewTransitionType.Root:
-				PushRoot(this);
+				PushRoot(this, anim);
 				break;
 
 			default:

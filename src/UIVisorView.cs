@@ -64,6 +64,7 @@ public class UIVisorView : UISceneView
 			Vuforia.DataSet dataSet = tracker.CreateDataSet();
 			if(dataSet.Load(Application.persistentDataPath + "/QCAR/GhostBusters.xml", Vuforia.VuforiaUnity.StorageType.STORAGE_ABSOLUTE))
 			{
+				tracker.ActivateDataSet(dataSet);
 				VuforiaLoaded = true;
 			}
 		}
@@ -87,6 +88,8 @@ public class UIVisorView : UISceneView
 		screenShot.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
 		screenShot.Apply();
 		ScreenShotCamera.targetTexture = null;
+		RenderTexture.active = null;
+		Destroy(rt);
 
 		PhotoResultView.SetPhoto(screenShot);
 

@@ -69,7 +69,13 @@ public class VortexTrackableEventHandler : MonoBehaviour,
             newStatus == Vuforia.TrackableBehaviour.Status.TRACKED ||
             newStatus == Vuforia.TrackableBehaviour.Status.EXTENDED_TRACKED)
         {
-            OnTrackingFound();
+            // A switch between these statuses is no new find, so nothing starts again.
+            if (previousStatus != Vuforia.TrackableBehaviour.Status.DETECTED &&
+                previousStatus != Vuforia.TrackableBehaviour.Status.TRACKED &&
+                previousStatus != Vuforia.TrackableBehaviour.Status.EXTENDED_TRACKED)
+            {
+                OnTrackingFound();
+            }
         }
         else
         {

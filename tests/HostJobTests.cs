@@ -166,7 +166,7 @@ public class HostJobTests
     [Fact]
     public void VortexTargetPlaysItsVideoThenTheGhostsInTurn()
     {
-        string output = Run(m_Data, ToVisor, new[] { "seen Vortex", "screen", "wait 2", "screen", "wait 5", "screen", "lost Vortex", "screen", "seen Vortex", "wait 2", "screen" });
+        string output = Run(m_Data, ToVisor, new[] { "seen Vortex", "screen", "wait 2", "screen", "wait 5", "screen", "seen Vortex", "lost Vortex", "screen", "seen Vortex", "wait 2", "screen" });
         string[] screens = Screens(output);
 
         Assert.Contains("[video] Vortex.mp4 plays", output);
@@ -178,6 +178,7 @@ public class HostJobTests
         Assert.Contains("Sounds plays Slimer01", After(output, "wait 5"));
         Assert.Contains("VortexGhost2: model shown", screens[2]);
         Assert.DoesNotContain("VortexGhost1", screens[2]);
+        Assert.Single(Regex.Matches(output.Remove(output.IndexOf("> lost Vortex")), "Vortex.mp4 plays"));
         Assert.DoesNotContain("Vortex", screens[3]);
         Assert.Contains("[video] Vortex.mp4 plays from 0 s", After(output, "lost Vortex"));
         Assert.Contains("VortexGhost1: model shown", screens[4]);

@@ -87,6 +87,9 @@ public class RuleTests : EngineTest
     public void RootOverAPushedViewClosesEveryStackedView()
     {
         UIWindowView first = EngineJobTests.Window("First"), pushed = EngineJobTests.Window("Pushed"), over = EngineJobTests.Window("Over"), root = EngineJobTests.Window("Root");
+        over.ShowView(ViewTransitionType.Push);
+        over.CloseView();
+        Wait(0.2f);
 
         first.ShowView(ViewTransitionType.Root);
         pushed.ShowView(ViewTransitionType.Push);
@@ -210,7 +213,7 @@ public class RuleTests : EngineTest
     {
         List<string> log = new List<string>();
         StatesManager states = new GameObject("States").AddComponent<StatesManager>();
-        states.AddState("A", null, () => log.Add("update"), null);
+        states.AddState("A", () => EngineJobTests.Note(log, "begin"), () => log.Add("update"), null);
         states.State = "A";
         Wait(0.2f);
 
@@ -225,6 +228,7 @@ public class RuleTests : EngineTest
         Wait(0.2f);
         Assert.Equal("A", states.State);
         Assert.True(log.Count > updates);
+        Assert.Equal(2, log.Count(e => e == "begin"));
     }
 
     [Fact]
@@ -281,6 +285,11 @@ public class RuleTests : EngineTest
         Assert.Equal(3, Output.ToString().Split("[video] Loop.mp4 plays").Length - 1);
         Assert.Contains("Could not load video", Output.ToString());
         Assert.DoesNotContain("Missing.mp4 plays", Output.ToString());
+        loop.CloseView();
+        Wait(0.5f);
+        Engine.Broadcast("OnApplicationPause", true);
+        Engine.Broadcast("OnApplicationPause", false);
+        Assert.Equal(3, Output.ToString().Split("[video] Loop.mp4 plays").Length - 1);
     }
 
     [Fact]
@@ -317,7 +326,8 @@ public class RuleTests : EngineTest
 
         target.ChangeStatus(TrackableBehaviour.Status.EXTENDED_TRACKED);
         Assert.True(model.GetComponent<Renderer>().enabled && model.GetComponent<Collider>().enabled);
-        Assert.Contains("Model plays Anim01", Output.ToString());
+        target.ChangeStatus(TrackableBehaviour.Status.TRACKED);
+        Assert.Equal(1, Output.ToString().Split("Model plays Anim01").Length - 1);
         target.ChangeStatus(TrackableBehaviour.Status.NOT_FOUND);
 
         Assert.False(model.GetComponent<Renderer>().enabled || model.GetComponent<Collider>().enabled);

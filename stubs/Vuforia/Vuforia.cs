@@ -1,5 +1,6 @@
 // Stand-in for the AR camera SDK, a device that cannot run here: image targets whose status the host
-// sets when it says that the camera sees or has lost one, and a data set that is read from its file.
+// sets when it says that the camera sees or has lost one, and a data set that is read from its file
+// and whose targets the tracker follows once it is activated.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -66,14 +67,26 @@ namespace Vuforia
 
     public class ObjectTracker
     {
+        // The targets of every active data set: the only ones that the camera finds.
+        public static readonly HashSet<string> ActiveTargets = new HashSet<string>();
+
         public DataSet CreateDataSet()
         {
             return new DataSet();
+        }
+
+        public bool ActivateDataSet(DataSet dataSet)
+        {
+            ActiveTargets.UnionWith(dataSet.Targets);
+            Debug.Log("[camera] tracks " + string.Join(", ", dataSet.Targets));
+            return true;
         }
     }
 
     public class DataSet
     {
+        internal readonly List<string> Targets = new List<string>();
+
         public bool Load(string path, VuforiaUnity.StorageType storageType)
         {
             if (!File.Exists(path))
@@ -81,8 +94,8 @@ namespace Vuforia
                 Debug.Log("[camera] no data set at " + path);
                 return false;
             }
-            IEnumerable<string> targets = XDocument.Load(path).Descendants("ImageTarget").Select(t => (string)t.Attribute("name"));
-            Debug.Log("[camera] loaded data set " + path + " with targets " + string.Join(", ", targets));
+            Targets.AddRange(XDocument.Load(path).Descendants("ImageTarget").Select(t => (string)t.Attribute("name")));
+            Debug.Log("[camera] loaded data set " + path + " with targets " + string.Join(", ", Targets));
             return true;
         }
     }
