@@ -143,10 +143,6 @@ public class StatesManager : MonoBehaviour {
 
         while (CurrentState != null) {
             
-            while (CurrentState == null) {
-                yield return 0;
-            }
-
             _pendingState = false;
             StateTime = Time.time;
 
